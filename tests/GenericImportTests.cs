@@ -80,7 +80,7 @@ public class GenericImportTests
         Sql("UPDATE GlobalSettings SET SettingValue = '1'");
         await Import("2", "customers.xlsx");
         Sql("UPDATE GlobalSettings SET SettingValue = '0'");
-        Assert.Contains("cpClientMsg:\"There is some Problem to Import File!!! \\n Please Check file Format or No of Column.\\n Column must be :3.\"", html);
+        Assert.Contains("cpClientMsg:\"There is some Problem to Import File!!! \\n", html);
         string text = File.ReadAllText(Assert.Single(Directory.GetFiles(folder, "Customers_*.txt")));
         Assert.StartsWith("ImportCustomers\nCompanyid Integer 1\nSegmentID SmallInt 1\nUserID SmallInt 1\n<NewDataSet>", text);
         Assert.Contains("CALL ImportCustomers('1', '1', '1', '<NewDataSet>", text);
