@@ -14,9 +14,13 @@ public class GenericImportTests
     {
         var form = new MultipartFormDataContent();
         foreach (var (name, value) in new[] { ("__VIEWSTATE", Find("__VIEWSTATE\" value=\"([^\"]*)")), ("__EVENTVALIDATION", Find("__EVENTVALIDATION\" value=\"([^\"]*)")),
-            ("__EVENTTARGET", target), ("__EVENTARGUMENT", argument), ("CmbFileType", fileType), ("CmbName", definition), ("TxtSheetName", sheet), ("btnExcelImport", "") })
-            if (file != null || name != "btnExcelImport") form.Add(new StringContent(value), name);
-        if (file != null) form.Add(new ByteArrayContent(File.ReadAllBytes(file)), "FileUploader", file);
+            ("__EVENTTARGET", target), ("__EVENTARGUMENT", argument), ("CmbFileType", fileType), ("CmbName", definition), ("TxtSheetName", sheet) })
+            form.Add(new StringContent(value), name);
+        if (file != null)
+        {
+            form.Add(new ByteArrayContent(File.ReadAllBytes(file)), "FileUploader", file);
+            form.Add(new StringContent(""), "btnExcelImport");
+        }
         html = await (await http.PostAsync("", form)).Content.ReadAsStringAsync();
     }
 
