@@ -78,6 +78,10 @@ public class GenericImportTests
         await Import("2", "customers.xlsx");
         Assert.Contains("cpClientMsg:\"File Successfully Imported.\"", html);
         Assert.Equal("X1 Ada & Co Leeds;X2 Bram ", Sql("SELECT GROUP_CONCAT(CONCAT_WS(' ', Code, Name, City) ORDER BY Code SEPARATOR ';') FROM Customers WHERE CompanyID = 1 AND Code LIKE 'X%'"));
+        Sql("UPDATE ImportDefinition SET ColumnCount = 4");
+        await Import("2", "customers.xlsx");
+        Sql("UPDATE ImportDefinition SET ColumnCount = 3");
+        Assert.Contains("Column must be :4.", html);
 
         string folder = Path.Combine(AppContext.BaseDirectory, "../../../../src/ExportFiles/ServerDebugging");
         if (Directory.Exists(folder)) Directory.Delete(folder, true);

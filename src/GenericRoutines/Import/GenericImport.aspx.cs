@@ -218,11 +218,10 @@ public class GenericRoutines_Import_GenericImport : System.Web.UI.Page, System.W
                     DataRow dr = dsXML.Tables[0].NewRow();
 
                     // Only the first "columns" cells of each sheet row are copied; a sheet with
-                    // fewer columns than configured throws here, which is outside the try block
-                    // below.
+                    // fewer columns than configured is not sent to the procedure below.
                     for (int j = 0; j < columns; j++)
                     {
-                        if (!(string.IsNullOrEmpty(Convert.ToString(ds.Tables[0].Rows[i][j]))))
+                        if (j < ds.Tables[0].Columns.Count && !(string.IsNullOrEmpty(Convert.ToString(ds.Tables[0].Rows[i][j]))))
                         {
                             dr[j] = oGenericXml.RemoveInvalidXMLChar(Convert.ToString(ds.Tables[0].Rows[i][j]));
                         }
@@ -275,7 +274,10 @@ public class GenericRoutines_Import_GenericImport : System.Web.UI.Page, System.W
                     }
                     /********************* FOR SERVER SIDE DEBUGGING *********************/
                     //Use Of Store Proc
-                    dtResult = oGenericStoreProcedure.Procedure_DataTable(arrProcParameters, procUsed);
+                    if (ds.Tables[0].Columns.Count >= columns)
+                    {
+                        dtResult = oGenericStoreProcedure.Procedure_DataTable(arrProcParameters, procUsed);
+                    }
                 }
                 catch {
                 }
