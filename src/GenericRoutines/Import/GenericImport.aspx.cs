@@ -103,12 +103,12 @@ public class GenericRoutines_Import_GenericImport : System.Web.UI.Page, System.W
         // Only the "BindName" command is handled; its argument after "~" is the file type value
         // used to load the import definitions.
         String cbParam = e.Parameter.Split('~')[0];
-        string fNameAppend;
+        string fileType;
 
         if (cbParam == "BindName")
         {
-            fNameAppend = e.Parameter.Split('~')[1];
-            Bind_ImportFileName(fNameAppend);
+            fileType = e.Parameter.Split('~')[1];
+            Bind_ImportFileName(fileType);
         }
     }
 
