@@ -67,10 +67,9 @@ public class GenericRoutines_Import_GenericImport : System.Web.UI.Page, System.W
 
     private void Bind_SheetName(String fileTypeId, String fileNameValue)
     {
-        DataTable dt = new DataTable();
         oGenericMethod = new GenericMethod();
 
-        dt = oGenericMethod.GetSheetName(fileTypeId, fileNameValue);
+        DataTable dt = oGenericMethod.GetSheetName(fileTypeId, fileNameValue);
         // Only the first cell of the first row is used as the sheet name; when no row comes back
         // the text box keeps its previous value.
         if (!oGenericMethod.isObjNull("DT", dt, 1))
@@ -117,8 +116,7 @@ public class GenericRoutines_Import_GenericImport : System.Web.UI.Page, System.W
         // Both client properties are cleared first so a message or command from an earlier
         // callback is not sent again.
         CbpButtons.JSProperties["cpClientMsg"] = null;
-        CbpButtons.JSProperties["cpCommand"] = null; ;
-        new GenericMethod();
+        CbpButtons.JSProperties["cpCommand"] = null;
 
         string cbParam = e.Parameter.Split('~')[0];
         string fname;
@@ -174,8 +172,7 @@ public class GenericRoutines_Import_GenericImport : System.Web.UI.Page, System.W
 
             String FileType = CmbFileType.SelectedItem.Value.ToString();
             String FileNameVal = CmbName.SelectedItem.Value.ToString();
-            DataTable dt = new DataTable();
-            dt = oGenericMethod.GetFileDetail(FileType, FileNameVal);
+            DataTable dt = oGenericMethod.GetFileDetail(FileType, FileNameVal);
             // The file detail row holds start row, optional end row, column count and procedure
             // name in that order.
             int startRowNo = Convert.ToInt32(dt.Rows[0][0]);
@@ -251,17 +248,16 @@ public class GenericRoutines_Import_GenericImport : System.Web.UI.Page, System.W
                     arrProcParameters[2] = "UserID|" + GenericStoreProcedure.ParamDBType.SmallInt + "|" + "None" + "|" + Convert.ToInt32(Session["UserID"]) + "|" + GenericStoreProcedure.ParamType.SimpleValue;
                     // Single quotes are stripped from the whole XML text, so any apostrophe in a
                     // cell value is lost before the procedure sees it.
-                    arrProcParameters[3] = "XmlFile|" + "None" + "|" + "None" + "|" + dsXML.GetXml().Replace("'", "").ToString() + "|" + GenericStoreProcedure.ParamType.String;
+                    arrProcParameters[3] = "XmlFile|" + "None" + "|" + "None" + "|" + dsXML.GetXml().Replace("'", "") + "|" + GenericStoreProcedure.ParamType.String;
 
                     oGenericStoreProcedure = new GenericStoreProcedure();
                     /********************* FOR SERVER SIDE DEBUGGING *********************/
-                    Int32 debugstate = Convert.ToInt32(oGenericMethod.CallGeneric_ScalerFunction_Int("GetGlobalSettingsValue", "0~GS_DEBUGSTATE"));
+                    Int32 debugstate = oGenericMethod.CallGeneric_ScalerFunction_Int("GetGlobalSettingsValue", "0~GS_DEBUGSTATE");
                     // When the global debug setting is 1, the call is written to a timestamped
                     // text file before the procedure runs; the file name uses the selected
                     // definition text plus a yyyyMMddHHmmss stamp, e.g. Name_20240101120000.txt.
-                    if (debugstate == (int)1)
+                    if (debugstate == 1)
                     {
-                        oGenericStoreProcedure = new GenericStoreProcedure();
                         string spcontent = oGenericStoreProcedure.PrepareSpContent(arrProcParameters, procUsed);
                         string xmlcontent = oGenericStoreProcedure.PrepareXMLContent(dsXML, 8000);
                         string exeSp = oGenericStoreProcedure.PrepareExecuteSpContent(arrProcParameters, procUsed);
