@@ -298,8 +298,4 @@ public class GenericRoutines_Import_GenericImport : System.Web.UI.Page, System.W
             CbpButtons.JSProperties["cpClientMsg"] = "Please Enter Sheet Name To Start Import!!!";
         }
     }
-
-    public GenericRoutines_Import_GenericImport()
-    {
-    }
 }
